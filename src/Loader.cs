@@ -1,0 +1,11 @@
+using UnityEngine;
+
+public class Loader : MonoBehaviour {
+    public GameObject gameController;
+
+    void Awake() {
+		if (GameController.instance == null) {
+			Instantiate(gameController);
+        }
+    }
+}
