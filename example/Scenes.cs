@@ -35,7 +35,6 @@ public static class Scenes {
 		for (int id = 1; id <= 10; id++) {
 			PlayerController p = new GameObject("Player" + id) { tag = "Player" }.AddComponent<PlayerController>();
 			p.id = id;
-			p.playerName = Values.json["Lang"]["English"]["players"]["player" + id].ToString();
 			p.popupPrefab = popup;
 			p.popupMiniPrefab = popupMini;
 			p.bonusInfo = Child(p.gameObject, "bonusInfo");

@@ -108,7 +108,7 @@ public class GameController : MonoBehaviour {
 			if (bonus.player_id == 0){
 				f_player = Values.json["Lang"][Values.lang]["code"]["all"].ToString();
 			} else {
-				f_player = players[player].playerName;
+				f_player = Values.json["Lang"][Values.lang]["players"]["player" + bonus.player_id].ToString();
 			}
 			if (bonus.effect_id == 1) {
 				f_effect = Values.json["Lang"][Values.lang]["code"]["income"].ToString() + " x" + bonus.effect_size;

@@ -27,7 +27,7 @@ public static class Game {
 		Scenes.Register();
 	}
 
-	public static GameController Main(string prefs = null) {
+	public static GameController OpenMain(string prefs = null) {
 		New(prefs ?? NewPrefs());
 		SceneManager.LoadScene("Main");
 		Engine.Step();
@@ -40,7 +40,7 @@ public static class Game {
 		PlayerPrefs.SetInt("time", (int) (DateTime.UtcNow - DateTime.UnixEpoch).TotalSeconds - secondsAway);
 		if (!PlayerPrefs.HasKey("balance")) PlayerPrefs.SetString("balance", "0");
 		PlayerPrefs.Save();
-		return Main(prefs);
+		return OpenMain(prefs);
 	}
 
 	public static PlayerController Player(int id) => GameController.instance.players.First(p => p.id == id);
@@ -64,7 +64,7 @@ public class JobTests {
 
 	[Fact]
 	public void StartMakesOneGameControllerWithTheTenPlayersAndOpensTheTutorial() {
-		GameController game = Game.Main();
+		GameController game = Game.OpenMain();
 		UnityEngine.Object.Instantiate(GameObject.Find("Loader"));
 		Assert.Single(GameObject.FindGameObjectsWithTag("Game"));
 		Assert.Equal(Enumerable.Range(1, 10), game.players.Select(p => p.id));
@@ -75,7 +75,7 @@ public class JobTests {
 
 	[Fact]
 	public void HiringPaysThePriceRaisesTheLevelAndStartsTheTimer() {
-		Game.Main();
+		Game.OpenMain();
 		PlayerController player = Game.Player(1);
 		Assert.True(player.button.interactable);
 		Assert.False(Game.Player(2).button.interactable);
@@ -90,7 +90,7 @@ public class JobTests {
 
 	[Fact]
 	public void TheMultiplierBuysTenLevelsAtTheirSummedPrice() {
-		Game.Main();
+		Game.OpenMain();
 		Program.Command("buy 1");
 		Values.balance = "1000";
 		Program.Command("multi");
@@ -106,7 +106,7 @@ public class JobTests {
 
 	[Fact]
 	public void IncomeWaitsAsACoinUntilCollectedOrCollectsItself() {
-		Game.Main();
+		Game.OpenMain();
 		Values.balance = "60";
 		Engine.Run(1f);
 		Program.Command("buy 2");
@@ -128,7 +128,7 @@ public class JobTests {
 
 	[Fact]
 	public void MilestonesDoubleTheSpeedOnceAndTurnOnAutoCollect() {
-		Game.Main();
+		Game.OpenMain();
 		Values.balance = "1000000";
 		Engine.Run(1f);
 		PlayerController player = Game.Player(1);
@@ -147,7 +147,7 @@ public class JobTests {
 
 	[Fact]
 	public void TheShopShowsTenItemsCountsWhatIsAffordableAndSellsThem() {
-		GameController game = Game.Main();
+		GameController game = Game.OpenMain();
 		Assert.Equal(10, game.bonuses.Count(b => b.gameObject.activeSelf));
 		Values.balance = "300";
 		Engine.Run(1.5f);
@@ -181,7 +181,7 @@ public class JobTests {
 	[Fact]
 	public void ProgressIsSavedAndRestored() {
 		string prefs = Game.NewPrefs();
-		Game.Main(prefs);
+		Game.OpenMain(prefs);
 		Values.balance = "1000000";
 		Engine.Run(1f);
 		for (int i = 0; i < 30; i++) Program.Command("buy 2");
@@ -204,7 +204,7 @@ public class JobTests {
 
 	[Fact]
 	public void MessagesBalloonsAndTheBallComeAndGoByThemselves() {
-		GameController game = Game.Main();
+		GameController game = Game.OpenMain();
 		game.ShowMessage("Title", "Text", 3);
 		Assert.Equal("sprite3", GameObject.Find("PopupMessage/Image").GetComponent<Image>().sprite.name);
 		Program.Command("buy 1");
@@ -224,7 +224,7 @@ public class JobTests {
 
 	[Fact]
 	public void RemindersAreScheduledAgainEveryMinute() {
-		Game.Main();
+		Game.OpenMain();
 		Engine.Run(62.5f);
 		var scheduled = Singleton<AndroidNotificationManager>.Instance.scheduled;
 		Assert.Equal(new[] {5400, 86400}, scheduled.Select(n => n.seconds));
@@ -233,7 +233,7 @@ public class JobTests {
 
 	[Fact]
 	public void RewindsShowTheIncomeOfTheirSpan() {
-		Game.Main();
+		Game.OpenMain();
 		Values.balance = "60";
 		Engine.Run(1f);
 		Program.Command("buy 2");
@@ -243,7 +243,7 @@ public class JobTests {
 
 	[Fact]
 	public void ResetPutsEveryPlayerBackToLevelZero() {
-		GameController game = Game.Main();
+		GameController game = Game.OpenMain();
 		Values.balance = "1000000";
 		Engine.Run(1f);
 		for (int i = 0; i < 30; i++) Program.Command("buy 1");
@@ -258,7 +258,7 @@ public class JobTests {
 
 	[Fact]
 	public void TheBalanceIsShownAndTheDialogsClose() {
-		Game.Main();
+		Game.OpenMain();
 		Values.balance = "1234";
 		Engine.Step();
 		Assert.Equal("1.23K", Game.Text("UI/balanceText"));

@@ -8,7 +8,7 @@ public class RuleTests {
 
 	[Fact]
 	public void MaxBuysTheMostLevelsThatTheBalancePaysAndNoMore() {
-		Game.Main();
+		Game.OpenMain();
 		Values.balance = "100000";
 		Engine.Run(1f);
 		Program.Command("buy 2");
@@ -77,7 +77,7 @@ public class RuleTests {
 
 	[Fact]
 	public void ShopEffectsApplyToTheirPlayerOrToAll() {
-		GameController game = Game.Main();
+		GameController game = Game.OpenMain();
 		Values.balance = "1000000000";
 		Engine.Run(1f);
 		Program.Command("buy 1");
@@ -99,10 +99,11 @@ public class RuleTests {
 		CultureInfo culture = CultureInfo.CurrentCulture;
 		CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("ru-RU");
 		try {
-			Game.Main();
+			Game.OpenMain();
 			Assert.Equal("Russian", Values.lang);
 			Assert.Equal("1. Подающий мячи", Game.Text("Player1/player"));
 			Assert.Equal("Нанять", Game.Player(1).buttonTopText.text);
+			Assert.Equal("Подающий мячи - Доход x3", Game.Text("BonusContent/Bonus/detailsText"));
 			Values.balance = "60";
 			Engine.Run(1f);
 			Program.Command("buy 2");
