@@ -79,7 +79,7 @@ public class PlayerController : MonoBehaviour {
 		player.GetComponent<Text>().text = id + ". " + playerName;
 		details.GetComponent<Text>().text = detailsText;
 
-		price = GetPriceOfLevels(level + 1);
+		price = GetPriceOfLevels(1);
 
 		speed  = Values.speeds[id];
 		amount = 1;
