@@ -228,7 +228,7 @@ public class PlayerController : MonoBehaviour {
 		if (cost != "false") {
 			if (Values.sound) AudioSource.PlayClipAtPoint(cashRegisterClip, Camera.main.transform.position);
 			prevLevel = level;
-			Values.balance = cost;
+			Values.balance = Tools.Dec(Values.balance, price);
 			level += amount;
 			sliderMiniVal.value = level;
 

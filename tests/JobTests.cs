@@ -124,6 +124,9 @@ public class JobTests {
 		Engine.Run(3.1f);
 		Assert.Equal("120", Values.balance);
 		Assert.False(player.topCoin.activeSelf);
+		while (Values.balance == "120") Engine.Step();
+		Program.Command("buy 1");
+		Assert.Equal(Tools.Dec("180", Values.prices[1, 1]), Values.balance);
 	}
 
 	[Fact]
