@@ -85,7 +85,7 @@ public class GameController : MonoBehaviour {
 
 		//LOAD BONUSES
 		for (var i = 0; i < Values.json["Shop"].Count; i++) {
-			GameObject TempPopUp = (GameObject) Instantiate(bonusPrefab, bContent.transform.position, Quaternion.identity);
+			GameObject TempPopUp = Instantiate(bonusPrefab, bContent.transform.position, Quaternion.identity);
 			TempPopUp.transform.SetParent(bContent.transform, false);
 			BonusController bonus = TempPopUp.GetComponent<BonusController>();
 			bonus.bonusID = Int32.Parse(Values.json["Shop"][i]["id"].ToString());
@@ -359,12 +359,12 @@ public class GameController : MonoBehaviour {
 				}
 				if(next == 0){
 					players[i].sliderMiniVal.minValue = 0f;
-					players[i].sliderMiniVal.maxValue = (float) Int32.Parse(Values.json["Bonuses"][players[i].id]["level"][next].ToString());
+					players[i].sliderMiniVal.maxValue = Int32.Parse(Values.json["Bonuses"][players[i].id]["level"][next].ToString());
 				} else {
-					players[i].sliderMiniVal.minValue = (float) Int32.Parse(Values.json["Bonuses"][players[i].id]["level"][next-1].ToString());
-					players[i].sliderMiniVal.maxValue = (float) Int32.Parse(Values.json["Bonuses"][players[i].id]["level"][next].ToString());
+					players[i].sliderMiniVal.minValue = Int32.Parse(Values.json["Bonuses"][players[i].id]["level"][next-1].ToString());
+					players[i].sliderMiniVal.maxValue = Int32.Parse(Values.json["Bonuses"][players[i].id]["level"][next].ToString());
 				}
-				players[i].sliderMiniVal.value = (float) players[i].level;
+				players[i].sliderMiniVal.value = players[i].level;
 				CalculateGlobalBonus();
 				players[i].CalculateBonuses();
 			}}
@@ -468,10 +468,10 @@ public class GameController : MonoBehaviour {
 	IEnumerator ShowPopupMessage(string title, string text, int img) {
 		GameObject[] popups = GameObject.FindGameObjectsWithTag("PopupMessage");
         foreach (GameObject popup in popups) {
-			Destroy(popup.gameObject);
+			Destroy(popup);
 		}
 		GameObject popupPos = GameObject.Find("PopupPos");
-		GameObject TempPopUp = (GameObject) Instantiate(popupMessagePrefab, popupPos.transform.position, Quaternion.identity);
+		GameObject TempPopUp = Instantiate(popupMessagePrefab, popupPos.transform.position, Quaternion.identity);
 		TempPopUp.transform.Find("Title").GetComponent<Text>().text = title;
 		TempPopUp.transform.Find("Text").GetComponent<Text>().text = text;
 		TempPopUp.transform.Find("Image").GetComponent<Image>().sprite = sprites[img];
@@ -513,8 +513,8 @@ public class GameController : MonoBehaviour {
     }
 
 	IEnumerator ShowBall() {
-		GameObject ballPos = GameObject.Find("UI/TopPlayers/BallPos").gameObject;
-		GameObject TempPopUp = (GameObject) Instantiate(ballPrefab, ballPos.transform.position, Quaternion.identity);
+		GameObject ballPos = GameObject.Find("UI/TopPlayers/BallPos");
+		GameObject TempPopUp = Instantiate(ballPrefab, ballPos.transform.position, Quaternion.identity);
 		TempPopUp.transform.SetParent(ballPos.transform, false);
 		Destroy(TempPopUp, 14f);
         yield return null;

@@ -269,7 +269,7 @@ public class PlayerController : MonoBehaviour {
 			price = Values.prices[id, 1];
 			buttonBottomText.text = Tools.Abbr(price);
 			cost = Tools.Dec(Values.balance, price);
-			button.interactable = (cost != "false") ? true : false;
+			button.interactable = cost != "false";
 			return;
 		}
 
@@ -300,7 +300,7 @@ public class PlayerController : MonoBehaviour {
 
 		buttonBottomText.text = Tools.Abbr(price);
 		cost = Tools.Dec(Values.balance, price);
-		button.interactable = (cost != "false") ? true : false;
+		button.interactable = cost != "false";
 	}
 
 	private string GetPriceOfLevels(int count) {

@@ -47,7 +47,6 @@ namespace UnityEngine {
 
 		public bool activeSelf { get; private set; } = true;
 		public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-		public GameObject gameObject => this;
 
 		public void SetActive(bool value) {
 			activeSelf = value;
