@@ -148,10 +148,8 @@ public class GameController : MonoBehaviour {
 		if ((DateTime.Now - lastTime).TotalSeconds >= 60)
     	{
         	CalculateOfflineIncome();
-        	lastTime = DateTime.Now;
     	}
         lastTime = DateTime.Now;
-		Screen.sleepTimeout = 0;
 		Screen.sleepTimeout = SleepTimeout.NeverSleep;
     }
 
@@ -341,7 +339,6 @@ public class GameController : MonoBehaviour {
 			if (PlayerPrefs.HasKey("multi")) {
 				Values.multi = PlayerPrefs.GetString("multi");
 			}
-			int time = (int) (DateTime.UtcNow - epochStart).TotalSeconds;
 			for (int i = 0; i < players.Length; i++) {
 				players[i].level = PlayerPrefs.GetInt("level"+players[i].id);
 				players[i].autoCollect = PlayerPrefsX.GetBool("auto"+players[i].id);

@@ -104,8 +104,7 @@ public class PlayerController : MonoBehaviour {
 	}
 
 	public string GetIncoming(int lvl) {
-		string incoming  = "0";
-		incoming = Tools.Mult(lvl.ToString(), Values.incomings[id]);
+		string incoming = Tools.Mult(lvl.ToString(), Values.incomings[id]);
 		incoming = Tools.Mult(incoming, Values.globalLevelRatio[Values.globalLevel]);
 		if (incomeRatio > 1) incoming = Tools.Mult(incoming, incomeRatio.ToString("f0"));
 		if (speed < 0.2f) {
