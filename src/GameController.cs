@@ -85,9 +85,9 @@ public class GameController : MonoBehaviour {
 
 		//LOAD BONUSES
 		for (var i = 0; i < Values.json["Shop"].Count; i++) {
-			GameObject TempPopUp = Instantiate(bonusPrefab, bContent.transform.position, Quaternion.identity);
-			TempPopUp.transform.SetParent(bContent.transform, false);
-			BonusController bonus = TempPopUp.GetComponent<BonusController>();
+			GameObject bonusItem = Instantiate(bonusPrefab, bContent.transform.position, Quaternion.identity);
+			bonusItem.transform.SetParent(bContent.transform, false);
+			BonusController bonus = bonusItem.GetComponent<BonusController>();
 			bonus.bonusID = Int32.Parse(Values.json["Shop"][i]["id"].ToString());
 			bonus.bonusPrice = Values.json["Shop"][i]["price"].ToString();
 			bonus.player_id = Int32.Parse(Values.json["Shop"][i]["player_id"].ToString());
@@ -284,7 +284,7 @@ public class GameController : MonoBehaviour {
 	}
 
 	public string FullIncomingPerSec() {
-		string ipsumo = "0";
+		string totalPerSec = "0";
 
 		for (int i = 0; i < players.Length; i++) {
 			if (players[i].level == 0) {
@@ -294,12 +294,12 @@ public class GameController : MonoBehaviour {
 			players[i].incoming = players[i].GetIncoming(players[i].level);
 
 			if (players[i].speed < 0.2f) {
-				ipsumo = Tools.Inc(ipsumo, Tools.Mult(players[i].incoming, "5", true));
+				totalPerSec = Tools.Inc(totalPerSec, Tools.Mult(players[i].incoming, "5", true));
 			} else {
-				ipsumo = Tools.Inc(ipsumo, Tools.Mult(players[i].incoming, (1f / players[i].speed).ToString("f30"), true));
+				totalPerSec = Tools.Inc(totalPerSec, Tools.Mult(players[i].incoming, (1f / players[i].speed).ToString("f30"), true));
 			}
 		}
-		return ipsumo;
+		return totalPerSec;
 	}
 
 	public void LoadSettings() {
@@ -383,21 +383,21 @@ public class GameController : MonoBehaviour {
 					if (players[i].autoCollect && players[i].level > 0) {
 						if (players[i].speed >= 1f) {
 							int counter = Mathf.FloorToInt(((int) players[i].speed - (int) players[i].timer + offtime) / players[i].speed);
-							int ost = Mathf.FloorToInt(((int) players[i].speed - (int) players[i].timer + offtime) % players[i].speed);
-							if (ost <= 0) {
+							int rest = Mathf.FloorToInt(((int) players[i].speed - (int) players[i].timer + offtime) % players[i].speed);
+							if (rest <= 0) {
 								players[i].timer -= offtime;
 							} else {
-								players[i].timer = players[i].speed - ost;
+								players[i].timer = players[i].speed - rest;
 							}
 							if (counter > 0) {
 								inc = Tools.Mult(players[i].GetIncoming(players[i].level), counter.ToString(), true);
 							}
 						} else if (players[i].speed >= 0.2f) {
-							float inc2 = 1f/players[i].speed*offtime;
-							inc = Tools.Mult(players[i].GetIncoming(players[i].level), inc2.ToString("f2"), true);
+							float cycles = 1f/players[i].speed*offtime;
+							inc = Tools.Mult(players[i].GetIncoming(players[i].level), cycles.ToString("f2"), true);
 						} else {
-							float inc2 = 5 * offtime;
-							inc = Tools.Mult(players[i].GetIncoming(players[i].level), inc2.ToString("f2"), true);
+							float cycles = 5 * offtime;
+							inc = Tools.Mult(players[i].GetIncoming(players[i].level), cycles.ToString("f2"), true);
 						}
 					} else if (players[i].speed >= 1f) {
 						players[i].timer -= offtime;
@@ -468,12 +468,12 @@ public class GameController : MonoBehaviour {
 			Destroy(popup);
 		}
 		GameObject popupPos = GameObject.Find("PopupPos");
-		GameObject TempPopUp = Instantiate(popupMessagePrefab, popupPos.transform.position, Quaternion.identity);
-		TempPopUp.transform.Find("Title").GetComponent<Text>().text = title;
-		TempPopUp.transform.Find("Text").GetComponent<Text>().text = text;
-		TempPopUp.transform.Find("Image").GetComponent<Image>().sprite = sprites[img];
-		TempPopUp.transform.SetParent(popupPos.transform, false);
-		Destroy(TempPopUp, 2.5f);
+		GameObject popUp = Instantiate(popupMessagePrefab, popupPos.transform.position, Quaternion.identity);
+		popUp.transform.Find("Title").GetComponent<Text>().text = title;
+		popUp.transform.Find("Text").GetComponent<Text>().text = text;
+		popUp.transform.Find("Image").GetComponent<Image>().sprite = sprites[img];
+		popUp.transform.SetParent(popupPos.transform, false);
+		Destroy(popUp, 2.5f);
         yield return null;
     }
 
@@ -511,9 +511,9 @@ public class GameController : MonoBehaviour {
 
 	IEnumerator ShowBall() {
 		GameObject ballPos = GameObject.Find("UI/TopPlayers/BallPos");
-		GameObject TempPopUp = Instantiate(ballPrefab, ballPos.transform.position, Quaternion.identity);
-		TempPopUp.transform.SetParent(ballPos.transform, false);
-		Destroy(TempPopUp, 14f);
+		GameObject ball = Instantiate(ballPrefab, ballPos.transform.position, Quaternion.identity);
+		ball.transform.SetParent(ballPos.transform, false);
+		Destroy(ball, 14f);
         yield return null;
     }
 }

@@ -108,8 +108,8 @@ public class PlayerController : MonoBehaviour {
 		incoming = Tools.Mult(incoming, Values.globalLevelRatio[Values.globalLevel]);
 		if (incomeRatio > 1) incoming = Tools.Mult(incoming, incomeRatio.ToString("f0"));
 		if (speed < 0.2f) {
-			float fl = 0.2f / speed;
-			incoming = Tools.Mult(incoming, fl.ToString("f2"));
+			float factor = 0.2f / speed;
+			incoming = Tools.Mult(incoming, factor.ToString("f2"));
 		}
 		return incoming;
 	}
