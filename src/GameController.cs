@@ -485,7 +485,7 @@ public class GameController : MonoBehaviour {
 		}
     	int random;
     	do {
-    		random = UnityEngine.Random.Range(0, 10);
+    		random = UnityEngine.Random.Range(0, players.Length);
     	} while (players[random].level == 0);
     	StartCoroutine(ShowBalloonMessage(i: random));
     }
