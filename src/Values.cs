@@ -33,8 +33,8 @@ public static class Values {
 	public static string[,] prices = Prices(1100);
 
 	static string[,] Prices(int levels) {
-		string[,] table = new string[11, levels + 1];
-		for (int id = 1; id <= 10; id++) {
+		string[,] table = new string[basePrices.Length, levels + 1];
+		for (int id = 1; id < basePrices.Length; id++) {
 			for (int n = 1; n <= levels; n++) {
 				table[id, n] = new BigInteger(basePrices[id] * Math.Pow(priceRates[id], n - 1)).ToString();
 			}
